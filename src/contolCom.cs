@@ -203,7 +203,8 @@ namespace GUI5R7529
             string s2 = s.Substring(5);
             s2.ToUpper();
             s2 = s2.Substring(0, s2.Length - 1);
-            comSum = Int32.Parse(s2, System.Globalization.NumberStyles.HexNumber); ;
+            if (!Int32.TryParse(s2, System.Globalization.NumberStyles.HexNumber, null, out comSum))
+                return false;
             if (reCheckSum != comSum)
             {
                 return false;

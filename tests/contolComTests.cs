@@ -14,7 +14,7 @@ namespace GUI5R7529
         public contolComTests()
         {
             string stub = Path.GetFullPath("../../../../stubs/board.py", AppContext.BaseDirectory);
-            board = Process.Start(new ProcessStartInfo("python3", stub + " " + port + " 19200 010010=04d2 010011=04d20 010012=123")
+            board = Process.Start(new ProcessStartInfo("python3", stub + " " + port + " 19200 010010=04d2 010011=04d20 010012=123 010013=04d2zz")
             {
                 RedirectStandardOutput = true
             });
@@ -60,6 +60,7 @@ namespace GUI5R7529
         [InlineData(0x20, 0xf000)]//no such register: no reply
         [InlineData(0x11, 0xf001)]
         [InlineData(0x12, 0xf002)]
+        [InlineData(0x13, 0xf002)]//checksum not hex
         public void GetComValFailureCodes(short adr, int code)
         {
             contolCom.OpenCom(port);
