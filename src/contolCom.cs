@@ -22,11 +22,11 @@ namespace GUI5R7529
         }
         public static string PortFind()
         {
-            foreach (string getPortName in SerialPort.GetPortNames())
+            foreach (string portName in SerialPort.GetPortNames())
             {
-                if (QuickCom(getPortName))
+                if (QuickCom(portName))
                 {
-                    return getPortName;
+                    return portName;
                 }
             }
             return "COM0";
@@ -54,8 +54,8 @@ namespace GUI5R7529
             try
             {
                 serial.Open();
-                int kk = GetComVal("00",0);
-                if(kk != 7529)
+                int boardId = GetComVal("00",0);
+                if(boardId != 7529)
                     return false;
             } 
             catch (Exception)
@@ -156,7 +156,7 @@ namespace GUI5R7529
         static Boolean acceptchar(string s)
         {
             int k;
-            Boolean rtnti = true;
+            Boolean accepted = true;
             for (k = 1; k < 5; k++)
                 switch (s[k])
                 {
@@ -176,9 +176,9 @@ namespace GUI5R7529
                     case ('d'): continue;
                     case ('e'): continue;
                     case ('f'): continue;
-                    default: rtnti = false; break;
+                    default: accepted = false; break;
                 }
-            return (rtnti);
+            return (accepted);
         }
         static bool AntiCheckSum(string s)
         {
