@@ -142,8 +142,7 @@ namespace GUI5R7529
         static string CheckSum(string s)
         {
             Int16 sum = 0;
-            char[] word = new char[100];
-            word = s.ToCharArray();
+            char[] word = s.ToCharArray();
 
             for (int k = 1; k < word.Length; k++)
             {
